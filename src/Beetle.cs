@@ -125,10 +125,10 @@ public class Beetle : Prey
             {
                 resetOnClose = false;
                 // Offsets the new wander point 10 units away from the hunter.
-                Vector3 dir = (batTrans.position - transform.position).normalized * -10f;
+                Vector3 awayFromBat = (batTrans.position - transform.position).normalized * -10f;
 
                 // Unlike the calm branch below, this assumes spawnPoint is not null.
-                targetPoint = spawnPoint.GenerateRandomPosition() + dir;
+                targetPoint = spawnPoint.GenerateRandomPosition() + awayFromBat;
             }
             else if (resetOnClose)
             {

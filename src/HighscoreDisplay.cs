@@ -1,4 +1,3 @@
-using Welroto.Development;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -171,6 +171,7 @@ public class Moth : Prey
         // Field size follows jammRadius via the object's scale.
         jammerObject.transform.localScale = Vector3.one * jammRadius;
         jammerObject.SetActive(true);
+        jammerObject.GetComponent<SoundJammer>().StartJamming(jammRadius);
         remainingJammTime += jammTime;
         // Time added during a wait is picked up on the next pass, e.g. 5 s plus one extra call
         // gives 10 s in total.

@@ -226,7 +226,7 @@ public class PC_Movement : MonoBehaviour
         }
 
         // The first echo press also starts the game, then falls through and begins charging.
-        if(GameManager.Instance.State == GameState.WaitStart) // Another way to start
+        if(GameManager.Instance.State == GameManager.GAMESTATE.WAITING) // Another way to start
         {
             if(hideOnStartObject != null)
                 hideOnStartObject.SetActive(false);

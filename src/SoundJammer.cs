@@ -22,7 +22,7 @@ public class SoundJammer : MonoBehaviour {
     /// </summary>
     static int nextJammerEffectIDX = 0;
 
-    void Start() {
+    void Awake() {
         if (jammersShaderVariableIDX == -1) jammersShaderVariableIDX = Shader.PropertyToID("jammers");
     }
 

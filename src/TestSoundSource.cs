@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
-using UnityEngine.InputSystem.UI;
 
 [AddComponentMenu("Sound/Test Sound Source", 10)]
 public class TestSoundSource : MonoBehaviour
