@@ -15,7 +15,14 @@ public static class Program
         {
             if (line.Trim().Length == 0) continue;
             Console.WriteLine("> " + line);
-            Console.WriteLine(player.Execute(line));
+            try
+            {
+                Console.WriteLine(player.Execute(line));
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("cannot do that: " + e.Message);
+            }
         }
     }
 }
