@@ -76,7 +76,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
                     f.SetValue(to, Remap(f.GetValue(from), map));
                 }
             }
@@ -322,7 +322,16 @@ namespace UnityEngine
         {
             if (done) return;
             if ((realtime ? Time.realtimeSinceStartup : Time.time) < resumeAt) return;
-            if (!routine.MoveNext()) { done = true; return; }
+            try
+            {
+                if (!routine.MoveNext()) { done = true; return; }
+            }
+            catch (Exception e)
+            {
+                done = true;
+                Debug.LogException(e);
+                return;
+            }
             realtime = routine.Current is WaitForSecondsRealtime;
             resumeAt = routine.Current switch
             {

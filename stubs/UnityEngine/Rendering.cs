@@ -98,20 +98,19 @@ namespace UnityEngine
 
     public class ComputeBuffer
     {
-        public readonly int count, stride;
-        readonly ComputeBufferType type;
+        readonly int count, stride;
         Array data;
-        bool released;
 
         public ComputeBuffer(int count, int stride, ComputeBufferType type)
         {
             this.count = count;
             this.stride = stride;
-            this.type = type;
         }
 
         public void SetData(Array data) => this.data = (Array)data.Clone();
-        public void Release() => released = true;
+
+        /// <summary>There is no GPU memory to free.</summary>
+        public void Release() { }
     }
 
     /// <summary>The one kernel of a stand-in compute shader has 8x8x1 threads; nothing runs on it.</summary>
