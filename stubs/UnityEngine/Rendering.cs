@@ -56,7 +56,6 @@ namespace UnityEngine
         }
 
         public void SetPixels(Color[] colors) => pixels = colors.ToArray();
-        public Color GetPixel(int x, int y) => pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
     }
 
     public class Renderer : Component
