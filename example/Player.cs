@@ -91,6 +91,8 @@ public class Player
         s.AppendLine("scene: " + Engine.activeScene);
         s.AppendLine("panels: " + Names<Transform>(t => t.name.EndsWith("Panel")));
         s.AppendLine("buttons: " + Names<Button>());
+        string highlighted = Names<Transform>(t => t.name.EndsWith("Highlight"));
+        if (highlighted.Length > 0) s.AppendLine("highlighted: " + highlighted);
         string sliders = string.Join(", ", Shown<Slider>().Select(sl => sl.name + " " + F(sl.value)));
         if (sliders.Length > 0) s.AppendLine("sliders: " + sliders);
         GameObject selected = EventSystem.current ? EventSystem.current.currentSelectedGameObject : null;
