@@ -22,6 +22,7 @@ public static class Play
     /// <summary>A new start in the scene; the mode is what the menu would have chosen.</summary>
     public static Player Start(string scene = "MenuScene", GameManager.GameMode mode = GameManager.GameMode.SPEEDRUN, bool freshFiles = true)
     {
+        Engine.Reset();
         if (freshFiles)
             foreach (string file in Directory.GetFiles(DataPath)) File.Delete(file);
         typeof(Persistence).GetField("hasLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
