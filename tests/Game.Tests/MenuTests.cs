@@ -18,7 +18,6 @@ public class MenuTests
 
     static Player Running(Mode mode = Mode.SPEEDRUN)
     {
-        Scenes.Mixer.SetFloat("MuteInEndscreen", 0);
         Player p = Play.Round(mode);
         p.Execute("wait 1.1");
         return p;

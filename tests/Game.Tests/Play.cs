@@ -23,6 +23,7 @@ public static class Play
     public static Player Start(string scene = "MenuScene", GameManager.GameMode mode = GameManager.GameMode.SPEEDRUN, bool freshFiles = true)
     {
         Engine.Reset();
+        Scenes.Mixer.SetFloat("MuteInEndscreen", 0);
         if (freshFiles)
             foreach (string file in Directory.GetFiles(DataPath)) File.Delete(file);
         typeof(Persistence).GetField("hasLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
