@@ -27,6 +27,7 @@ public class Leaning : MonoBehaviour
             {
                 // Turns at 90 degrees per second toward the target roll.
                 transform.rotation = Quaternion.Slerp(current_Rotation, desired_Rotation,  90f * Time.deltaTime / Angle);
+                current_Rotation = transform.rotation;
             }
         }
         else if (direction == 1)

@@ -323,6 +323,9 @@ public class RoundTests
         Assert.Equal(6.3f, pc.transform.position.y, 1);
         Assert.Equal(340, pc.transform.eulerAngles.z, 1);
         Assert.Equal(354.6f, le.transform.eulerAngles.z, 0);
+        InputSystem.SendAction("Steering", new Vector2(-1, 0));
+        Engine.Run(0.5f);
+        Assert.Equal(24.6f, le.transform.eulerAngles.z, 0);
         InputSystem.SendAction("Steering", Vector2.zero);
         InputSystem.SendAction("Accelerating", 0f);
         InputSystem.SendAction("Decelerating", 1f);
