@@ -329,7 +329,10 @@ namespace UnityEngine
 
     public static class Random
     {
-        static readonly System.Random rng = new System.Random(0);
+        static System.Random rng = new System.Random(0);
+
+        /// <summary>Each start of the player draws the same numbers, so runs repeat exactly.</summary>
+        internal static void Restart() => rng = new System.Random(0);
 
         public static int Range(int minInclusive, int maxExclusive) =>
             maxExclusive <= minInclusive ? minInclusive : rng.Next(minInclusive, maxExclusive);

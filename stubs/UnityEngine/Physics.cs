@@ -99,7 +99,7 @@ namespace UnityEngine
             foreach (Rigidbody body in Engine.LiveComponents<Rigidbody>()) body.Step(dt);
 
             List<SphereCollider> colliders = Colliders();
-            var now = new HashSet<(SphereCollider, SphereCollider)>();
+            var now = new List<(SphereCollider, SphereCollider)>();
             foreach (SphereCollider trigger in colliders.Where(c => c.isTrigger))
                 foreach (SphereCollider other in colliders)
                 {

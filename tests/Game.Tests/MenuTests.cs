@@ -156,6 +156,7 @@ public class MenuTests
     public void RoundEndSavesStatisticsAndShowsHighscore()
     {
         Player p = Running(Mode.DO_NOT_STARVE);
+        GameObject.Find("Mouth").SetActive(false);
         GameManager.Instance.calories = 0.01f;
         p.Execute("wait 0.1");
         var st = JsonUtility.FromJson<Statistics>(File.ReadAllText(Path("save.json"))).donotstarveStats;

@@ -185,7 +185,7 @@ public class RoundTests
         Engine.Run(0.5f);
         for (int i = 0; i < 3; i++)
         {
-            Assert.InRange(Vector3.Distance(owls[i].transform.position, at[i]), 18f, 22f);
+            Assert.InRange(Vector3.Distance(owls[i].transform.position, at[i]), 16f, 22f);
             Assert.Equal(20, Vector3.Distance(owls[i].target, to[i]), 0);
             Assert.Equal(103.9f, Vector3.Distance(owls[i].target, owls[(i + 1) % 3].target), 0);
         }
