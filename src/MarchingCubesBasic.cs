@@ -3,8 +3,9 @@ using UnityEngine;
 /// <summary>
 /// Finds the ground of <see cref="SDF.DefaultSDF"/> inside the terrain box as a height map, moves
 /// the terrain so the bat starts in the air, and scatters the foliage layers over the ground.
-/// The box's min corner is at transform.position and its size is terrainSizeMultiplier times
-/// 100x50x100; the SDF's origin lies at the box's centre.
+/// The box is centred on transform.position in x and z, with its bottom at transform.position.y,
+/// and its size is terrainSizeMultiplier times 100x50x100; the SDF's origin lies at the box's
+/// centre.
 /// </summary>
 public class MarchingCubesBasic : MonoBehaviour
 {
@@ -25,6 +26,8 @@ public class MarchingCubesBasic : MonoBehaviour
     private int heightMapHeight;
     private Vector3 terrainSize;
     private System.Random random;
+
+    private Vector3 Corner => transform.position - new Vector3(terrainSize.x, 0, terrainSize.z) * 0.5f;
 
     void Start()
     {
@@ -55,7 +58,7 @@ public class MarchingCubesBasic : MonoBehaviour
     /// </summary>
     public float getHeightEstimate(float x, float z)
     {
-        Vector3 origin = transform.position;
+        Vector3 origin = Corner;
         if (heights == null)
         {
             return origin.y;
@@ -166,7 +169,7 @@ public class MarchingCubesBasic : MonoBehaviour
             return;
         }
 
-        Vector3 origin = transform.position;
+        Vector3 origin = Corner;
         float centreX = origin.x + terrainSize.x * 0.5f;
         float centreZ = origin.z + terrainSize.z * 0.5f;
 
