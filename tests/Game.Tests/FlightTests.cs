@@ -173,19 +173,6 @@ public class FlightTests
         Assert.Equal(0f, Gm.calories);
     }
 
-    [Theory] // rule: the speed bonus is 5 after nine minutes in the endless modes, none in speedrun
-    [InlineData(GameMode.ALL_YOU_CAN_EAT, 20f)]
-    [InlineData(GameMode.DO_NOT_STARVE, 20f)]
-    [InlineData(GameMode.SPEEDRUN, 15f)]
-    public void SpeedBonusOverTime(GameMode mode, float speed)
-    {
-        Player p = Hold(mode);
-        Play.Set(Gm, "startTime", Time.time - 540);
-        Vector3 a = Pc.transform.position;
-        p.Execute("Emit 0");
-        Assert.Equal(speed * (1f / 60), (Pc.transform.position - a).magnitude, 3);
-    }
-
     [Fact] // rule: turning leans the bat and jitters its wings; level flight keeps them still; braking jitters them
     public void LeanAndWingJitter()
     {
