@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Acceleration, VelocityChange }
 
     public class Rigidbody : Component
     {
@@ -22,9 +22,8 @@ namespace UnityEngine
 
         public void WakeUp() { }
 
-        // Mass is 1, so a force is an acceleration and an impulse a velocity change.
         static Vector3 Change(Vector3 force, ForceMode mode) =>
-            mode == ForceMode.Force || mode == ForceMode.Acceleration ? force * Time.fixedDeltaTime : force;
+            mode == ForceMode.Acceleration ? force * Time.fixedDeltaTime : force;
 
         public void AddRelativeForce(Vector3 force, ForceMode mode) => velocity += Change(transform.TransformDirection(force), mode);
 

@@ -93,7 +93,7 @@ namespace UnityEngine
         }
     }
 
-    public enum ComputeBufferType { Default, Counter, IndirectArguments }
+    public enum ComputeBufferType { Counter, IndirectArguments }
 
     public class ComputeBuffer
     {

@@ -68,7 +68,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static Vector3 mousePosition { get; set; } = new Vector3(960, 540, 0);
+        public static Vector3 mousePosition => new Vector3(Screen.width / 2, Screen.height / 2, 0);
     }
 
     public static class JsonUtility
