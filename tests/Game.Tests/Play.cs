@@ -24,6 +24,7 @@ public static class Play
     {
         Engine.Reset();
         Scenes.Mixer.SetFloat("MuteInEndscreen", 0);
+        Get<System.Collections.Generic.List<Sound>>(typeof(EchoRenderPipeline), "sounds").Clear();
         if (freshFiles)
             foreach (string file in Directory.GetFiles(DataPath)) File.Delete(file);
         typeof(Persistence).GetField("hasLoaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);

@@ -42,18 +42,19 @@ public class RoundTests
         }
     }
 
-    [Fact] // job 9: a crash ends the round; the end screen opens 2 real s later; the mouse unblocks its menu button
+    [Fact] // job 9: a crash ends the round and lights up as an echo; the end screen opens 2 real s later; the mouse unblocks its menu button
     public void CrashOpensEndScreenThenMenu()
     {
         Player p = Play.Round(M.ALL_YOU_CAN_EAT);
         Engine.Run(1.1f);
         Crash();
         Assert.Equal(S.CRASHED, G.State);
+        Assert.Contains(EchoRenderPipeline.Sounds, w => w.frequency == 0 && w.amplitude == 1);
         Assert.DoesNotContain("PlayAgainButton", p.Execute("wait 1.8"));
         string s = p.Execute("wait 0.2");
         Assert.Contains("buttons: PlayAgainButton, BackToMenuButton", s);
         Assert.Contains("CrashTextLabel: You flew into a tree", s);
-        Assert.Contains("AllYouCanEatResult: ", s);
+        Assert.Contains("AllYouCanEatResult: ", p.Execute("wait 0.1"));
         p.Execute("MouseANY");
         p.Execute("click BackToMenuButton");
         Assert.Contains("scene: MenuScene", p.Execute("wait 1.2"));
