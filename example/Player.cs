@@ -99,6 +99,8 @@ public class Player
         if (selected != null) s.AppendLine("selected: " + selected.name);
         Image overlay = Shown<Image>().FirstOrDefault(i => i.name == "FadeOverlay");
         if (overlay != null) s.AppendLine("fade overlay: " + F(overlay.color.a));
+        string bars = string.Join(", ", Shown<Image>().Where(i => i.name.EndsWith("Circle") || i.name.EndsWith("Bar")).Select(i => i.name + " " + F(i.fillAmount)));
+        if (bars.Length > 0) s.AppendLine("bars: " + bars);
         foreach (TextMeshProUGUI text in Shown<TextMeshProUGUI>())
             if (text.text.Length > 0) s.AppendLine("  " + text.name + ": " + text.text);
 
