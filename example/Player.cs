@@ -20,7 +20,6 @@ public class Player
     {
         Engine.renderPipeline = new EchoRenderPipeline();
         Scenes.Register();
-        Engine.Reset();
         Engine.Start(firstScene);
         Engine.Frame();
     }

@@ -86,7 +86,7 @@ namespace UnityEngine
     {
         static readonly HashSet<(SphereCollider, SphereCollider)> touching = new HashSet<(SphereCollider, SphereCollider)>();
 
-        static List<SphereCollider> Colliders() => Engine.LiveComponents<SphereCollider>().ToList();
+        static List<SphereCollider> Colliders() => Engine.LiveComponents<SphereCollider>();
 
         static bool Overlap(SphereCollider a, SphereCollider b) =>
             (a.transform.position - b.transform.position).sqrMagnitude < Sq(a.worldRadius + b.worldRadius);
