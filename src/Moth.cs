@@ -76,8 +76,7 @@ public class Moth : Prey
     }
 
     /// <summary>
-    /// Stopping coroutines here can leave jammerObject active and isJamming set if disabled
-    /// mid-jam.
+    /// Disabled mid-jam, the stopped coroutines cannot end the jam, so it is ended here.
     /// </summary>
     private void OnDisable()
     {
@@ -85,6 +84,10 @@ public class Moth : Prey
         if (delayCoroutine != null) StopCoroutine(delayCoroutine);
         if (jammerCoroutine != null) StopCoroutine(jammerCoroutine);
         PC_Movement.OnWaveEmitted -= OnSoundEmitted;
+        jammerObject.SetActive(false);
+        willJamm = false;
+        isJamming = false;
+        remainingJammTime = 0f;
     }
 
     public override void Spawn(PreySpawnPoint preySpawnPoint)

@@ -64,7 +64,7 @@ public class SDF
         
         // Make a noisy scale hehe lol
         float noiseScale = 0.020179696f;
-        float noiseOffsetRandomized = (GenRandomUint(seed + 2) % 1) << 16;
+        float noiseOffsetRandomized = GenRandomUint(seed + 2) % (1 << 16);
         // seperate layers of noise with different scales
         float[] layers = {1, 4, 8};
         // Layer weights are 25, 5 and 2 at frequencies 1, 4 and 8. The offsets of 100 and 1000

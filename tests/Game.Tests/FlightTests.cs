@@ -50,7 +50,7 @@ public class FlightTests
         Assert.True(bat.y > Terrain.getHeightEstimate(bat.x, bat.z) && IsRunning);
     }
 
-    [Fact] // rule: the same seed gives the same ground and trees, another seed others
+    [Fact] // rule: the same seed gives the same ground and trees, another seed others, and its own noise
     public void SeedDecidesGroundAndTrees()
     {
         Play.Start("DemoScene");
@@ -71,6 +71,7 @@ public class FlightTests
         Assert.Equal(a, Gen(1234));
         Assert.NotEqual(a.Item1, b.Item1);
         Assert.NotEqual(a.Item2, b.Item2);
+        Assert.NotEqual(SDF.DefaultSDF(0, 5, 0, 1234, Vector3.one), SDF.DefaultSDF(0, 5, 0, 99, Vector3.one));
     }
 
     [Fact] // rule: the highest ground of the centre square is at the terrain's start height; trees stand on the ground, outside the exclusion distance, under maxSpawnHeight; outside the box the edge's height
@@ -253,6 +254,15 @@ public class FlightTests
         p.Execute("Emit 0");
         p.Execute("wait 0.2");
         Assert.True(Fleeing(b) && Jammer(m).activeInHierarchy);
+        PreySpawnManager.Instance.Kill(m);
+        PreySpawnManager.Instance.Spawn(PreyType.Moth);
+        Assert.False(Jammer(m).activeInHierarchy);
+        p.Execute("Emit 1");
+        p.Execute("wait 1.1");
+        m.transform.position = Emit + new Vector3(1, 0, 0) * -3;
+        p.Execute("Emit 0");
+        p.Execute("wait 0.2");
+        Assert.True(Jammer(m).activeInHierarchy);
     }
 
     [Fact] // rule: a beetle flees only at or above its threshold and once the wave has reached it; an uncharged call moves nobody
