@@ -214,6 +214,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public void Crashed()
     {
+        if (!canCrash) return;
         gameState = GAMESTATE.CRASHED;
         // Expects a RumbleManager instance in the scene.
         RumbleManager.Instance.Rumble(RumbleManager.RUMBLEPATTERN.Max_Long);

@@ -77,6 +77,7 @@ public class Grass : MonoBehaviour {
 
         grassInstances.Release();
         indirectArgs.Release();
+        cmdBuffer.Release();
     }
 
     public void Render(ScriptableRenderContext context, Camera camera, ref EchoRenderPipeline.EchoRenderCache cache) {

@@ -26,9 +26,8 @@ public class HUDCounter : MonoBehaviour
             case ShowValue.Moths:
                 return gm.Moths.ToString();
             case ShowValue.Prey_Per_Minute:
-                // At an elapsed time of 0, before a round starts, this divides by zero and shows
-                // infinity or NaN.
-                return FormatFloat(gm.Prey / (gm.GetElapsedTime() / 60f));
+                // At an elapsed time of 0, before a round starts, the rate is 0.
+                return FormatFloat(gm.GetElapsedTime() > 0 ? gm.Prey / (gm.GetElapsedTime() / 60f) : 0);
             case ShowValue.AlreadyEaten:
                 return gm.GetAlreadyEaten().ToString();
             case ShowValue.SpeedrunAmount:

@@ -109,13 +109,13 @@ public class PC_Controls : MonoBehaviour
         transform.Rotate(direction * Left_Right_Speed * Time.deltaTime * transform.up);
         // Pitch is cleared every frame; only yaw and the computed roll remain.
         transform.eulerAngles = new Vector3(0, transform.eulerAngles.y, currentZangle);
-        transform.position += this.deltaHeight + currentSpeed * Time.deltaTime * transform.forward;
+        transform.position += this.deltaHeight * Time.deltaTime + currentSpeed * Time.deltaTime * transform.forward;
     }
 
     public void OnSteering(InputValue input)
     {
         Vector2 direction_vec = input.Get<Vector2>();
-        deltaHeight = Time.deltaTime * Up_Down_Speed * direction_vec.y * transform.up;
+        deltaHeight = Up_Down_Speed * direction_vec.y * transform.up;
         direction = direction_vec.x;
         // Euler z reads as 0..360; above Lean_Angle it is shifted negative, so a right lean of 340
         // starts at -20.

@@ -195,9 +195,9 @@ public class PC_Movement : MonoBehaviour
         // Maps pitch from 0..360 to -180..180 before clamping, so slightly downward isn't read as
         // 350 degrees.
         if (rotation_euler.x >= 180f) rotation_euler.x -= 360f;
-        // Negated because rotation.y is later applied directly as Euler x; the order flip matches
-        // that use.
-        rotation_euler.x = ClampVerticalAngle(-rotation_euler.x);
+        // rotation.y is later applied directly as Euler x, so it takes the pitch as it is; the
+        // order flip matches that use.
+        rotation_euler.x = ClampVerticalAngle(rotation_euler.x);
         rotation = new Vector2(rotation_euler.y, rotation_euler.x);
     }
 

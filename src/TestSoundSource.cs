@@ -30,24 +30,26 @@ public class TestSoundSource : MonoBehaviour
     private float maxPulseFreq = 2;
 
     private SoundSource noiseSource;
+    private Coroutine pulseCoroutine;
 
     /// <summary>
-    /// Each enable starts a new loop; it ends when the component is disabled, as the coroutine
-    /// stops with it.
+    /// Each enable starts a new loop and stops the one before it, which disabling the component
+    /// does not stop.
     /// </summary>
     private void OnEnable()
     {
         noiseSource = GetComponent<SoundSource>();
         if (auto)
         {
-            StartCoroutine(Coroutine());
+            if (pulseCoroutine != null) StopCoroutine(pulseCoroutine);
+            pulseCoroutine = StartCoroutine(Coroutine());
         }
     }
 
     private void Update()
     {
-        // Keyboard.current is null when no keyboard is connected, which would throw here.
-        if(!auto && UnityEngine.InputSystem.Keyboard.current.digit1Key.wasPressedThisFrame)
+        // Keyboard.current is null when no keyboard is connected.
+        if(!auto && UnityEngine.InputSystem.Keyboard.current != null && UnityEngine.InputSystem.Keyboard.current.digit1Key.wasPressedThisFrame)
         {
             Sound s = new Sound(transform.position,
                                 linear_velocity,

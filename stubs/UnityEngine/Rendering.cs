@@ -144,6 +144,7 @@ namespace UnityEngine.Rendering
 
         internal void Execute() => commands.ForEach(c => c());
         public void Clear() => commands.Clear();
+        public void Release() => commands.Clear();
 
         public void SetComputeFloatParam(ComputeShader shader, string name, float val) => commands.Add(() => shader.parameters[name] = val);
         public void SetComputeIntParam(ComputeShader shader, string name, int val) => commands.Add(() => shader.parameters[name] = val);
