@@ -108,6 +108,7 @@ public class Beetle : Prey
         base.KillInternal();
         if (soundCoroutine != null) StopCoroutine(soundCoroutine);
         if (flightCoroutine != null) StopCoroutine(flightCoroutine);
+        takeFlight = false;
         PC_Movement.OnWaveEmitted -= OnSoundEmitted;
     }
 

@@ -254,9 +254,11 @@ public class FlightTests
         p.Execute("Emit 0");
         p.Execute("wait 0.2");
         Assert.True(Fleeing(b) && Jammer(m).activeInHierarchy);
+        PreySpawnManager.Instance.Kill(b);
         PreySpawnManager.Instance.Kill(m);
+        PreySpawnManager.Instance.Spawn(PreyType.Bug);
         PreySpawnManager.Instance.Spawn(PreyType.Moth);
-        Assert.False(Jammer(m).activeInHierarchy);
+        Assert.False(Fleeing(b) || Jammer(m).activeInHierarchy);
         p.Execute("Emit 1");
         p.Execute("wait 1.1");
         m.transform.position = Emit + new Vector3(1, 0, 0) * -3;
