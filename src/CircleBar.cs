@@ -16,7 +16,7 @@ public class CircleBar : MonoBehaviour
     void Start()
     {
         // This sets the end-cap visibility before the first frame.
-        UpdateCirle();
+        UpdateCircle();
     }
 
     float lastFillAmount;
@@ -48,11 +48,11 @@ public class CircleBar : MonoBehaviour
         // The end caps are rebuilt only when the fill changes, not on every frame.
         if(lastFillAmount != maincircle.fillAmount)
         {
-            UpdateCirle();
+            UpdateCircle();
         }
     }
 
-    void UpdateCirle()
+    void UpdateCircle()
     {
         // The end caps are shown only for a partial ring, because at empty or full there is no
         // visible end to mark.

@@ -66,8 +66,8 @@ public class MenuGameEnded : MonoBehaviour{
         canvasGroup.blocksRaycasts = true;
         canvasGroup.interactable = true;
         
-        foreach (var tuple in gameModeObjects)
-            foreach (var obj in tuple.gameObjects)
+        foreach (var modeObject in gameModeObjects)
+            foreach (var obj in modeObject.gameObjects)
                 obj.SetActive(false);
         
         menuObject.SetActive(false);
@@ -138,24 +138,24 @@ public class MenuGameEnded : MonoBehaviour{
         triggered = true;
 
         // get corresponding section and enable it
-        foreach (var tuple in gameModeObjects){
+        foreach (var modeObject in gameModeObjects){
             // Only the first entry matching the mode is used.
-            if (tuple.gameMode == GameManager.Mode){
-                foreach (var gobj in tuple.gameObjects)
+            if (modeObject.gameMode == GameManager.Mode){
+                foreach (var gobj in modeObject.gameObjects)
                     gobj.SetActive(true);
                 
                 switch (GameManager.Instance.State){
                     case GameManager.GAMESTATE.SUCCESS:
-                        tuple.endEvent?.Invoke();
+                        modeObject.endEvent?.Invoke();
                         break;
                     case GameManager.GAMESTATE.CRASHED:
-                        tuple.failByCrashEvent?.Invoke();
+                        modeObject.failByCrashEvent?.Invoke();
                         break;
                     case GameManager.GAMESTATE.OWLED:
-                        tuple.failByOtherEvent?.Invoke();
+                        modeObject.failByOtherEvent?.Invoke();
                         break;
                     case GameManager.GAMESTATE.STARVED:
-                        tuple.failByOtherEvent?.Invoke();
+                        modeObject.failByOtherEvent?.Invoke();
                         break;
                 }
                 break;

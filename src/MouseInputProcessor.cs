@@ -27,9 +27,9 @@ public class MouseInputProcessor : InputProcessor<Vector2>
         // check below zeroes.
         value /= Time.deltaTime;
         
-        float magnitude = Vector2.SqrMagnitude(value);
+        float sqrMagnitude = Vector2.SqrMagnitude(value);
         
-        if (magnitude == float.PositiveInfinity || float.IsNaN(magnitude))
+        if (sqrMagnitude == float.PositiveInfinity || float.IsNaN(sqrMagnitude))
         {
             value = Vector2.zero;
         }

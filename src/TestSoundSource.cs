@@ -42,7 +42,7 @@ public class TestSoundSource : MonoBehaviour
         if (auto)
         {
             if (pulseCoroutine != null) StopCoroutine(pulseCoroutine);
-            pulseCoroutine = StartCoroutine(Coroutine());
+            pulseCoroutine = StartCoroutine(PulseLoop());
         }
     }
 
@@ -60,7 +60,7 @@ public class TestSoundSource : MonoBehaviour
         }
     }
 
-    private IEnumerator Coroutine()
+    private IEnumerator PulseLoop()
     {
         while (enabled)
         {
