@@ -100,20 +100,20 @@ public class BatPrototype : MonoBehaviour
 
         // The cast truncates, so only full ±1 input counts as a lean; partial stick values give
         // false.
-        leanLeft = (int)direction_vec.x == -1 ? true : false;
-        leanRight = (int)direction_vec.x == 1 ? true : false;
+        leanLeft = (int)direction_vec.x == -1;
+        leanRight = (int)direction_vec.x == 1;
     }
 
     public void OnAccelerating(InputValue input)
     {
-        accelerating = ((int)input.Get<float>()) == 1 ? true : false;
+        accelerating = ((int)input.Get<float>()) == 1;
         // Each press and release restarts the ramp from its start value.
         t = 0;
     }
 
     public void OnDecelerating(InputValue input)
     {
-        decelerating = ((int)input.Get<float>()) == 1 ? true : false;
+        decelerating = ((int)input.Get<float>()) == 1;
         t = 0;
     }
 }

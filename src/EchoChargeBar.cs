@@ -35,8 +35,7 @@ public class EchoChargeBar : MonoBehaviour
     {
         // Squaring the charge makes the bar fill slowly at first, so a charge of 0.5 shows as a
         // quarter.
-        var N = Mathf.Pow(pc.EchoCharge,2);
-        image.fillAmount = N;
+        image.fillAmount = Mathf.Pow(pc.EchoCharge,2);
 
         // The squared sine pulses between 0 and 1 at blinkSpeed cycles per second.
         float blinkDelta = Mathf.Abs(

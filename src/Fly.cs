@@ -119,9 +119,7 @@ public class Fly : Prey
         if (distance < minDist) return;
 
 
-        Vector3 normal = Vector3.up;
-        Quaternion q = Quaternion.LookRotation(Vector3.ProjectOnPlane(transform.forward, normal), normal);
-        q = Quaternion.LookRotation((targetPoint - transform.position).normalized, Vector3.up);
+        Quaternion q = Quaternion.LookRotation((targetPoint - transform.position).normalized, Vector3.up);
         Quaternion deltaRot = Quaternion.Inverse(transform.rotation) * q;
         Vector3 euler = GetRelativeAngles(deltaRot.eulerAngles);
         Vector3 dir = transform.TransformDirection(euler);
@@ -133,22 +131,21 @@ public class Fly : Prey
     /// </summary>
     private Vector3 GetRelativeAngles(Vector3 angles)
     {
-        Vector3 deltaRotEuler = angles;
-        if (deltaRotEuler.x > 180)
+        if (angles.x > 180)
         {
-            deltaRotEuler.x = deltaRotEuler.x - 360;
+            angles.x = angles.x - 360;
         }
 
-        if (deltaRotEuler.y > 180)
+        if (angles.y > 180)
         {
-            deltaRotEuler.y = deltaRotEuler.y - 360;
+            angles.y = angles.y - 360;
         }
 
-        if (deltaRotEuler.z > 180)
+        if (angles.z > 180)
         {
-            deltaRotEuler.z = deltaRotEuler.z - 360;
+            angles.z = angles.z - 360;
         }
 
-        return deltaRotEuler;
+        return angles;
     }
 }

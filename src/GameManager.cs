@@ -343,12 +343,12 @@ public class GameManager : MonoBehaviour
             if (!IsRunning) return 0;
             if (Mode == GameMode.ALL_YOU_CAN_EAT)
             {
-                float T = GetElapsedTime() * 1f / 60f * 1f / 9f;
+                float T = GetElapsedTime() / 60f / 9f;
                 return 10 * T / (T + 1);
             }
             if (Mode == GameMode.DO_NOT_STARVE)
             {
-                float T = GetElapsedTime() * 1f / 60f * 1f / 9f;
+                float T = GetElapsedTime() / 60f / 9f;
                 return 10 * T / (T + 1);
             }
             return 0;

@@ -29,7 +29,7 @@ public class LookAround : MonoBehaviour
         rotationX = transform.localEulerAngles.x;
         rotationY = transform.localEulerAngles.y;
         soundSource = GetComponent<SoundSource>();
-        emitLocation = transform.GetChild(0).transform;
+        emitLocation = transform.GetChild(0);
 
     }
 
@@ -50,17 +50,16 @@ public class LookAround : MonoBehaviour
     {
         if(clicked)
         {
-            Vector2 mousePos_temp = input.Get<Vector2>();
             // Mouse input is normalised by screen size and scaled by 120, so a full screen width
             // counts as 120.
-            mousePos = mousePos_temp / new Vector2(Screen.width, Screen.height) * 120f;
+            mousePos = input.Get<Vector2>() / new Vector2(Screen.width, Screen.height) * 120f;
 
             rotationX = mousePos.x * sensitivity * Time.deltaTime;
             rotationY = mousePos.y * -sensitivity * Time.deltaTime;
 
             Vector3 current_rotation = transform.localEulerAngles + new Vector3(rotationY, rotationX, 0);
             // Wraps pitch and yaw into -360..360 to keep the stored angles bounded.
-            transform.localEulerAngles = new Vector3(current_rotation.x % (360), current_rotation.y % (360), current_rotation.z);
+            transform.localEulerAngles = new Vector3(current_rotation.x % 360, current_rotation.y % 360, current_rotation.z);
         }
     }
 

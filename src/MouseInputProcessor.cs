@@ -20,9 +20,8 @@ public class MouseInputProcessor : InputProcessor<Vector2>
             value.y *= -1;
         }
         
-        float s = SettingsManager.currentSettings.sensitivity;
         // Sensitivity to the fourth power, so a setting of 2 gives 16 times the input.
-        value *= Mathf.Pow(s, 4f);
+        value *= Mathf.Pow(SettingsManager.currentSettings.sensitivity, 4f);
         // Converts per-frame delta into a rate; a zero deltaTime yields infinity or NaN, which the
         // check below zeroes.
         value /= Time.deltaTime;

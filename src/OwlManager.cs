@@ -7,12 +7,12 @@ using UnityEngine;
 /// the warning display.
 /// </summary>
 public class OwlManager : MonoBehaviour{
-    public OwlManager.OwlSettings owlSettings;
+    public OwlSettings owlSettings;
 
     public float maxHeight = 14;
     public float warnIncrease = 0.3f;
     public float warnDecrease = 3f;
-    List<OwlManager.OwlRef> owls = new List<OwlManager.OwlRef>();
+    List<OwlRef> owls = new List<OwlRef>();
     GameObject bat;
     MarchingCubesBasic terrain;
 
@@ -48,12 +48,12 @@ public class OwlManager : MonoBehaviour{
 
         for(int i = 0; i < owlSettings.owlAmount; i++){
             // Spaces owls evenly: with 4 owls, slots are 90 degrees apart.
-            float rad = (float)i / (float)owlSettings.owlAmount * 2 * Mathf.PI + radialOffset;
+            float rad = (float)i / owlSettings.owlAmount * 2 * Mathf.PI + radialOffset;
             Vector3 spawnPos = new Vector3(Mathf.Cos(rad), 0, Mathf.Sin(rad)) * owlSettings.owlRadius + transform.position;
             // Tangent to the circle, so owls start flying along it.
             Vector3 spawnDir = new Vector3(-Mathf.Sin(rad), 0, Mathf.Cos(rad));
             var owl = Instantiate(owlSettings.owl, spawnPos, Quaternion.LookRotation(spawnDir, new Vector3(0, 1, 0)), transform);
-            owls.Add(new OwlManager.OwlRef(owl, owl.GetComponent<Owl>()));
+            owls.Add(new OwlRef(owl, owl.GetComponent<Owl>()));
             // Up to 10% speed variation keeps owls from flying in lockstep.
             owls[owls.Count-1].owlRef.speed = owlSettings.owlSpeed * UnityEngine.Random.Range(0.9f, 1.1f);
             owls[owls.Count-1].owlRef.rotSpeed = owlSettings.maneuverability;
@@ -64,13 +64,13 @@ public class OwlManager : MonoBehaviour{
         radialOffset += radialSpeed * Time.deltaTime * 100;
         // Assumes every configured owl was spawned; owls are matched to slots by index.
         for(int i = 0; i < owlSettings.owlAmount; i++){
-            float rad = (float)i / (float)owlSettings.owlAmount * 2 * Mathf.PI + radialOffset;
-            Vector3 spawnPos = new Vector3(Mathf.Cos(rad), 0, Mathf.Sin(rad)) * (owlSettings.owlRadius) + transform.position + terrain.transform.position;
+            float rad = (float)i / owlSettings.owlAmount * 2 * Mathf.PI + radialOffset;
+            Vector3 spawnPos = new Vector3(Mathf.Cos(rad), 0, Mathf.Sin(rad)) * owlSettings.owlRadius + transform.position + terrain.transform.position;
             owls[i].owlRef.target = spawnPos;
         }
         var pos = bat.transform.position;
         // Too high means above a fixed ceiling or more than maxHeight above the estimated ground.
-        if ((GameManager.IsRunning) && (pos.y > 125f + terrain.transform.position.y ||
+        if (GameManager.IsRunning && (pos.y > 125f + terrain.transform.position.y ||
             pos.y > terrain.getHeightEstimate(pos.x, pos.z) + maxHeight)){
             // With warnIncrease 0.3 the warning takes over 3 seconds to fill, and falls ten times
             // faster.

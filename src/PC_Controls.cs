@@ -131,12 +131,12 @@ public class PC_Controls : MonoBehaviour
 
     public void OnAccelerating(InputValue input)
     {
-        accelerating = ((int)input.Get<float>()) == 1 ? true : false;
+        accelerating = ((int)input.Get<float>()) == 1;
     }
 
     public void OnDecelerating(InputValue input)
     {
-        decelerating = ((int)input.Get<float>()) == 1 ? true : false;
+        decelerating = ((int)input.Get<float>()) == 1;
 
     }
 }

@@ -83,7 +83,7 @@ public class PC_Movement : MonoBehaviour
         // would flip it back.
         look_sensitivity = new Vector2(look_sensitivity.x, -look_sensitivity.y);
         soundSource = GetComponent<SoundSource>();
-        emitLocation = transform.GetChild(0).transform;
+        emitLocation = transform.GetChild(0);
         speed = move_defaultSpeed;
 
         Cursor.visible = false;

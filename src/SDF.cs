@@ -40,7 +40,7 @@ public class SDF
         float coneDist = -(x * x + z * z - 5000) * 0.0008f;
         
         // angle -> radians
-        float angle = (float)GenRandomUint(seed + 1); // +1 is just seed randomization
+        float angle = GenRandomUint(seed + 1); // +1 is just seed randomization
         // The hash can be any uint, but sine and cosine are periodic, so every value still maps to
         // a valid direction in the xz plane.
         float cos = Mathf.Cos(angle);

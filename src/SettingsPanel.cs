@@ -70,7 +70,7 @@ public class SettingsPanel : MonoBehaviour {
     }
 
     public void OnSettingChangedVolumeMusic(float value) {
-        if (!IsValidChangeEvent(volumeSlider)) return;
+        if (!IsValidChangeEvent(volumeSliderMusic)) return;
         SettingsManager.currentSettings.volumeMusic = value;
         SettingsManager.Instance.UpdateAudioMixerValue();
         settingsChanged = true;
