@@ -26,7 +26,7 @@ public class BatPrototype : MonoBehaviour
     /// Set per input event from that frame's deltaTime and added every frame, so climb rate depends
     /// on the frame time when the input changed.
     /// </summary>
-    Vector3 heightVec = new Vector3(0.0f, 0.0f, 0.0f);
+    Vector3 heightVec = Vector3.zero;
 
     Camera bat_cam;
 

@@ -106,7 +106,7 @@ public class Fly : Prey
         // default dotTarget of 0.5.
         if (dot > dotTarget)
         {
-            body.AddRelativeForce(new Vector3(0f, 0f, 1f) * Time.fixedDeltaTime * speed, ForceMode.VelocityChange);
+            body.AddRelativeForce(Vector3.forward * Time.fixedDeltaTime * speed, ForceMode.VelocityChange);
             body.velocity = Vector3.ClampMagnitude(body.velocity, maxSpeed);
         }
 

@@ -41,7 +41,7 @@ public class Owl : MonoBehaviour{
         }
         else fac = 1;
         // Skipped at the target point, where LookRotation would get a zero direction.
-        if(dir != transform.position) transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(dir - transform.position, new Vector3(0, 1, 0)), rotSpeed * Time.deltaTime * 100 * fac);
+        if(dir != transform.position) transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(dir - transform.position, Vector3.up), rotSpeed * Time.deltaTime * 100 * fac);
         transform.position += transform.forward * Time.deltaTime * speed * 100 * fac;
     }
 

@@ -52,7 +52,7 @@ public class OwlManager : MonoBehaviour{
             Vector3 spawnPos = new Vector3(Mathf.Cos(rad), 0, Mathf.Sin(rad)) * owlSettings.owlRadius + transform.position;
             // Tangent to the circle, so owls start flying along it.
             Vector3 spawnDir = new Vector3(-Mathf.Sin(rad), 0, Mathf.Cos(rad));
-            var owl = Instantiate(owlSettings.owl, spawnPos, Quaternion.LookRotation(spawnDir, new Vector3(0, 1, 0)), transform);
+            var owl = Instantiate(owlSettings.owl, spawnPos, Quaternion.LookRotation(spawnDir, Vector3.up), transform);
             owls.Add(new OwlRef(owl, owl.GetComponent<Owl>()));
             // Up to 10% speed variation keeps owls from flying in lockstep.
             owls[owls.Count-1].owlRef.speed = owlSettings.owlSpeed * UnityEngine.Random.Range(0.9f, 1.1f);
@@ -79,7 +79,7 @@ public class OwlManager : MonoBehaviour{
         }
         else{
             warnLevel = Mathf.MoveTowards(warnLevel, 0, warnDecrease * Time.deltaTime);
-            TargetOverride = new Tuple<Vector3, Vector3>(new Vector3(0, 0, 0), new Vector3(0, 0, 0));
+            TargetOverride = new Tuple<Vector3, Vector3>(Vector3.zero, Vector3.zero);
         }
         BatBehaviour.Instance.owlWarning.SetWarning(warnLevel);
     }

@@ -30,7 +30,7 @@ public class PC_Controls : MonoBehaviour
     [SerializeField]
     float Lean_Angle = 20f;
 
-    Vector3 deltaHeight = new Vector3(0.0f, 0.0f, 0.0f);
+    Vector3 deltaHeight = Vector3.zero;
 
     float direction;
     float t_speed;

@@ -8,7 +8,7 @@ using UnityEngine;
 public class TerrainOptions {
     public bool generateRandomSeed = false;
     public uint seed = 0;
-    public Vector3 terrainSizeMultiplier = new Vector3(1, 1, 1);
+    public Vector3 terrainSizeMultiplier = Vector3.one;
     public Vector3 terrainResolution = new Vector3(200, 50, 200);
     public Vector2Int heightmapResolution = new Vector2Int(512, 512);
     public uint checkTerrainHeightCenterSize = 4;
